@@ -5,8 +5,6 @@ using Gamelogic.Extensions;
 using GlobalGameJam2019.Manager;
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.Events;
-using UnityEngine.UI;
 
 namespace GlobalGameJam2019
 {

@@ -1,0 +1,13 @@
+namespace GlobalGameJam2019
+{
+    public enum EnemyState
+    {
+        Neutral,
+        Taker,
+        Alert,
+        Aggro,
+        Attack,
+        Damaged,
+        Defeated
+    }
+}
