@@ -72,6 +72,11 @@ namespace GlobalGameJam2019
 
         private Territory firstTerritory;
         private Territory targetTerritory;
+        /// <summary>
+        /// Set by TakerStart when no neighbour qualifies, so that the Neutral it goes back to does
+        /// not roll takerChance straight back into Taker.
+        /// </summary>
+        private bool noTerritoryToTake;
 
         private Coroutine damageCoroutine;
         private Coroutine colorCoroutine;
@@ -143,12 +148,14 @@ namespace GlobalGameJam2019
 
             if (animalType == Animal.Wolf)
             {
-                if (GLRandom.Bool(takerChance))
+                if (!noTerritoryToTake && GLRandom.Bool(takerChance))
                 {
                     stateMachine.CurrentState = EnemyState.Taker;
                     return;
                 }
             }
+
+            noTerritoryToTake = false;
 
             wanderingTimerCheckCounter = 0;
             // This is an offset from the current position, not a world point, because MoveTo adds
@@ -213,6 +220,7 @@ namespace GlobalGameJam2019
             // position is also treated that way.
             if (foundTargetPosition.Equals(Vector3.zero))
             {
+                noTerritoryToTake = true;
                 stateMachine.CurrentState = EnemyState.Neutral;
                 return;
             }
