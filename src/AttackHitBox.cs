@@ -3,9 +3,6 @@ using UnityEngine;
 
 namespace GlobalGameJam2019
 {
-    /// <summary>
-    /// Damages each HealthController it touches, once a swing.
-    /// </summary>
     public class AttackHitBox : MonoBehaviour
     {
         [SerializeField] private int damage;

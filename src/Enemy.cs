@@ -73,8 +73,7 @@ namespace GlobalGameJam2019
         private Territory firstTerritory;
         private Territory targetTerritory;
         /// <summary>
-        /// Set by TakerStart when no neighbour qualifies, so that the Neutral it goes back to does
-        /// not roll takerChance straight back into Taker.
+        /// Set when no neighbour qualifies, so that Neutral does not roll straight back into Taker.
         /// </summary>
         private bool noTerritoryToTake;
 

@@ -11,9 +11,6 @@ namespace GlobalGameJam2019
 
         public TerritoryManager TerritoryManager => territoryManager;
 
-        /// <summary>
-        /// Where an animal walks to take the territory.
-        /// </summary>
         public Transform MarkSpot => markSpot;
 
         public Animal OwnBy => ownBy;

@@ -3,9 +3,6 @@ using UnityEngine;
 
 namespace GlobalGameJam2019
 {
-    /// <summary>
-    /// A trigger area that reports the colliders of its threat tags entering and leaving it.
-    /// </summary>
     public class ThreatDetection : MonoBehaviour
     {
         [SerializeField] private string[] threatTags;

@@ -1,5 +1,4 @@
-// Replacement of the Debug Extension asset's static class, written from its callers: shapes drawn
-// as Gizmos lines.
+// Replacement of the Debug Extension asset, written from its callers: shapes drawn as Gizmos lines.
 using System;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
-// Replacement of the Tween asset, written from its callers: float and Vector3 tweens advanced by
-// Time.deltaTime each frame by a behaviour that the factory makes on first use.
+// Replacement of the Tween asset, written from its callers: tweens advanced each frame by a
+// behaviour that the factory makes on first use.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

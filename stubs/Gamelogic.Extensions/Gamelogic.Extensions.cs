@@ -1,5 +1,4 @@
-// Replacement of the Gamelogic Extensions asset, written from its callers: the base behaviour,
-// the Positive attribute, a random bool, two transform extensions and a state machine.
+// Replacement of the Gamelogic Extensions asset, written from its callers.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -36,10 +35,7 @@ namespace Gamelogic.Extensions
 
         public void AddState(TLabel label, Action onStart, Action onUpdate = null) => states[label] = (onStart, onUpdate);
 
-        /// <summary>
-        /// Setting it runs the new state's onStart every time, also for the current label. The
-        /// label is set first, so onStart may set another.
-        /// </summary>
+        /// <summary>Setting it runs the state's onStart every time; onStart may set another.</summary>
         public TLabel CurrentState
         {
             get => currentState;

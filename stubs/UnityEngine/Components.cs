@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's built-in components, console and attributes: plain state that
-// the caller can read, no rendering, physics or navigation mesh.
+// Stand-in for the Unity engine's built-in components, console and attributes: plain state, no
+// rendering, physics or navigation mesh.
 using System;
 using System.Collections.Generic;
 
@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => parameters[name] = value;
 
-        /// <summary>Also reads a trigger: true while it is set.</summary>
         public bool GetBool(string name) => parameters.TryGetValue(name, out var value) && value;
 
         public void SetTrigger(string name) => SetBool(name, true);
@@ -56,7 +55,7 @@ namespace UnityEngine
         public static void Log(object message) => Console.WriteLine(message);
     }
 
-    /// <summary>The console is the renderer: each line is written with its colour.</summary>
+    /// <summary>The console is the renderer.</summary>
     public static class Gizmos
     {
         public static Color color { get; set; }
@@ -64,23 +63,11 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to) => Console.WriteLine($"Gizmos line {from} to {to} {color}");
     }
 
-    public class SerializeField : Attribute
-    {
-    }
+    public class SerializeField : Attribute { }
 
-    public class HeaderAttribute : Attribute
-    {
-        public HeaderAttribute(string header)
-        {
-        }
-    }
+    public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 
-    public class RangeAttribute : Attribute
-    {
-        public RangeAttribute(float min, float max)
-        {
-        }
-    }
+    public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 }
 
 namespace UnityEngine.AI

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's value types, time and random numbers: the members that the
-// project's code calls.
+// Stand-in for the Unity engine's value types, time and random numbers.
 using System;
 
 namespace UnityEngine

@@ -1,7 +1,5 @@
-// Stand-in for the Unity engine, not a rebuild: objects, components, coroutines and a player
-// loop (Engine.Frame) that the example and the tests drive. No rendering, physics or navigation
-// mesh: the caller sends the messages that physics and animation clips would send.
-using System;
+// Stand-in for the Unity engine, not a rebuild: objects, components, coroutines and a player loop
+// (Engine.Frame). No physics: the caller sends the messages that physics and animation clips send.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,12 +11,7 @@ namespace UnityEngine
     {
         internal bool destroyed;
 
-        public string name;
-
-        /// <summary>
-        /// Immediate: the object, and a GameObject's components, stop updating and compare equal
-        /// to null.
-        /// </summary>
+        /// <summary>Immediate: the object and a GameObject's components stop and equal null.</summary>
         public static void Destroy(Object obj)
         {
             obj.destroyed = true;
@@ -45,7 +38,6 @@ namespace UnityEngine
 
         public GameObject(string name)
         {
-            this.name = name;
             transform = AddComponent<Transform>();
             All.Add(this);
         }
@@ -82,8 +74,8 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        internal bool awoken;
-        internal bool started;
+        /// <summary>1 once Awake has run, 2 once Start has.</summary>
+        internal int stage;
 
         public GameObject gameObject { get; internal set; }
 
@@ -145,30 +137,23 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The player loop: the caller plays the engine and calls Frame once a frame.</summary>
     public static class Engine
     {
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
 
-        /// <summary>
-        /// Advances Time, runs Awake then Start once on each live component before its first
-        /// Update, calls Update, then resumes the coroutines whose wait is over.
-        /// </summary>
+        /// <summary>Awake then Start once before a component's first Update, then coroutines.</summary>
         public static void Frame(float deltaTime)
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             var components = GameObject.All.SelectMany(gameObject => gameObject.components).ToArray();
-            foreach (var component in components.Where(c => Live(c) && !c.awoken))
+            foreach (var (stage, method) in new[] { (1, "Awake"), (2, "Start") })
             {
-                component.awoken = true;
-                Call(component, "Awake");
-            }
-
-            foreach (var component in components.Where(c => Live(c) && !c.started))
-            {
-                component.started = true;
-                Call(component, "Start");
+                foreach (var component in components.Where(c => Live(c) && c.stage < stage))
+                {
+                    component.stage = stage;
+                    Call(component, method);
+                }
             }
 
             foreach (var component in components.Where(Live))
@@ -176,16 +161,12 @@ namespace UnityEngine
                 Call(component, "Update");
             }
 
-            foreach (var coroutine in Coroutines.ToArray())
+            Coroutines.RemoveAll(coroutine => coroutine.done || coroutine.owner.destroyed);
+            foreach (var coroutine in Coroutines.Where(c => c.owner.gameObject.activeSelf && Time.time >= c.resumeTime).ToArray())
             {
-                if (!coroutine.done && !coroutine.owner.destroyed && coroutine.owner.gameObject.activeSelf &&
-                    Time.time >= coroutine.resumeTime)
-                {
-                    coroutine.Step();
-                }
+                coroutine.Step();
             }
 
-            Coroutines.RemoveAll(coroutine => coroutine.done || coroutine.owner.destroyed);
             GameObject.All.RemoveAll(gameObject => gameObject.destroyed);
         }
 
