@@ -1,5 +1,4 @@
-// The start: does the engine's part. Builds the scene as its files would hold it, runs frames and sends
-// the messages of the engine's physics and the attack clip. The tests build their scenes here too.
+// The start: builds the scene, runs frames and sends the messages of physics and the attack clip.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -72,9 +72,7 @@ namespace GlobalGameJam2019
 
         private Territory firstTerritory;
         private Territory targetTerritory;
-        /// <summary>
-        /// Set when no neighbour qualifies, so that Neutral does not roll straight back into Taker.
-        /// </summary>
+        /// <summary>Set when no neighbour qualifies, so Neutral does not roll back into Taker.</summary>
         private bool noTerritoryToTake;
 
         private Coroutine damageCoroutine;

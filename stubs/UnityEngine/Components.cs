@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's built-in components, console and attributes: plain state, no
-// rendering, physics or navigation mesh.
+// Stand-in for the Unity engine's built-in components: plain state, no rendering or physics.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine, not a rebuild: objects, components, coroutines and a player loop
-// (Engine.Frame). No physics: the caller sends the messages that physics and animation clips send.
+// Stand-in for the Unity engine, not a rebuild: objects, components, coroutines and a frame loop.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
