@@ -418,6 +418,13 @@ namespace GlobalGameJam2019
             rigidbody.velocity = Vector3.zero;
             rigidbody.AddForce(backForceForwardDirection * damageBackForce);
 
+            // Stops an earlier hit's knockback and flash.
+            if (damageCoroutine != null)
+            {
+                StopCoroutine(damageCoroutine);
+                StopCoroutine(colorCoroutine);
+            }
+
             damageCoroutine = StartCoroutine(DamageCoroutine());
             colorCoroutine = StartCoroutine(ColorCoroutine());
         }
@@ -436,7 +443,7 @@ namespace GlobalGameJam2019
 
         private IEnumerator ColorCoroutine()
         {
-            // Loops until DamageCoroutine or DefeatedStart stops it. A colorFlashTime of 0.1 gives
+            // Loops until stopped. A colorFlashTime of 0.1 gives
             // a 0.2 s red and white cycle.
             while (true)
             {

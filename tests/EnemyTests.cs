@@ -127,6 +127,7 @@ public class EnemyTests
     public void DamageKnocksBackAndFlashesThenWanders()
     {
         var wolf = EnemyPrefab(0, 0, Animal.None);
+        Set(wolf.health, "maxHealth", 4);
         Engine.Frame(FrameTime);
         var (start, away) = (wolf.enemy.transform.position.x, wolf.sprite.flipX ? 1 : -1);
         wolf.health.Damage(1);
@@ -134,6 +135,13 @@ public class EnemyTests
         RunUntil(() => wolf.agent.enabled);
         Assert.True((wolf.enemy.transform.position.x - start) * away > 2);
         Assert.True(wolf.agent.enabled && wolf.animator.enabled && wolf.animator.GetBool("Moving") && wolf.sprite.color == Color.white);
+        wolf.health.Damage(1);
+        RunUntil(() => false, 0.3f);
+        wolf.health.Damage(1);
+        RunUntil(() => false, 0.4f);
+        Assert.False(wolf.agent.enabled);
+        RunUntil(() => wolf.agent.enabled && wolf.sprite.color == Color.red, 2);
+        Assert.Equal(Color.white, wolf.sprite.color);
     }
 
     [Fact]
