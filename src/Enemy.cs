@@ -507,7 +507,7 @@ namespace GlobalGameJam2019
                 {
                     // Listeners are notified only after the fade completes, just before the object
                     // is destroyed.
-                    OnDefeated();
+                    OnDefeated?.Invoke();
                     Destroy(agent.gameObject);
                 });
         }

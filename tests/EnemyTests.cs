@@ -148,9 +148,10 @@ public class EnemyTests
     public void DefeatSwitchesOffRunsOffFadesAndRaisesOnDefeated()
     {
         var wolf = EnemyPrefab(0, 0, Animal.None);
-        var defeated = 0;
+        var (defeated, unheard) = (0, EnemyPrefab(5, 0, Animal.None));
         wolf.enemy.OnDefeated += () => defeated++;
         Engine.Frame(FrameTime);
+        unheard.health.Damage(2);
         wolf.health.Damage(1);
         wolf.health.Damage(1);
         Assert.Equal(Color.white, wolf.sprite.color);
@@ -160,7 +161,7 @@ public class EnemyTests
         Assert.True(wolf.sprite.color.a > 0 && defeated == 0);
         wolf.health.Damage(1);
         RunUntil(() => false, 0.3f);
-        Assert.True(wolf.sprite.color.a == 0 && defeated == 1 && wolf.enemy == null);
+        Assert.True(wolf.sprite.color.a == 0 && defeated == 1 && wolf.enemy == null && unheard.enemy == null);
     }
 
     [Fact]
