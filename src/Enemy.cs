@@ -494,9 +494,9 @@ namespace GlobalGameJam2019
             var awayDirection = (Vector3) (UnityEngine.Random.insideUnitCircle * awayCircleRadius);
             spriteRenderer.flipX = awayDirection.x < 0;
             var awayEndPosition = agent.transform.position + awayDirection;
-            TweenFactory.Tween((object) null, agent.transform.position, awayEndPosition, awayDuration / 2, TweenScaleFunctions.Linear,
+            TweenFactory.Tween(null, agent.transform.position, awayEndPosition, awayDuration / 2, TweenScaleFunctions.Linear,
                 progress => { agent.transform.position = progress.CurrentValue; });
-            TweenFactory.Tween((object) null, 1f, 0f, awayDuration, TweenScaleFunctions.Linear,
+            TweenFactory.Tween(null, 1f, 0f, awayDuration, TweenScaleFunctions.Linear,
                 progress =>
                 {
                     var color = spriteRenderer.color;
