@@ -1,4 +1,4 @@
-// The start: builds the scene, runs frames and sends the messages of physics and the attack clip.
+// Builds the scene, runs frames and sends the messages of physics and the attack clip.
 using System;
 using System.Collections.Generic;
 using System.Linq;
